@@ -96,7 +96,7 @@ namespace PdfCmd
 
             //Validate
             if (String.IsNullOrEmpty(output))
-                throw new Exception("You must spedify the output parameter for the PDF merge operation.");
+                throw new Exception("You must specify the output parameter for the PDF merge operation.");
 
             if (!cmd.ContainsKey("input"))
                 throw new Exception("No input parameters were specified in merge operation. What do you want to merge?");
