@@ -55,7 +55,7 @@ namespace PdfCmd
                     //e.g. /printer="myprinter name"
 
                     if (!caseSensitive)
-                        name = name.ToLower(System.Globalization.CultureInfo.CurrentCulture);
+                        name = name.ToLower(System.Globalization.CultureInfo.InvariantCulture);
 
                     // Add throws on a repeated name, including case variants when caseSensitive is
                     // false.

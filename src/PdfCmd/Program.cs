@@ -51,7 +51,7 @@ namespace PdfCmd
                 // The command value is case-insensitive. A missing command leaves action null,
                 // which falls to default and reports an unknown action.
                 if (cmd.ContainsKey("command"))
-                    action = cmd["command"].ToLower();
+                    action = cmd["command"].ToLowerInvariant();
 
                 switch (action)
                 {
