@@ -25,10 +25,10 @@ namespace PdfCmd
         {
             // The return value is the process exit code: 0 on success or when usage is shown, 1 on
             // any exception.
-            return Main2(args);
+            return Run(args);
         }
 
-        static int Main2(string[] args)
+        static int Run(string[] args)
         {
             try
             {
