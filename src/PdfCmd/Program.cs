@@ -212,10 +212,10 @@ namespace PdfCmd
             bool scaleToFit = true;
             if (cmd.ContainsKey("scaletofit"))
             {
-                string s_sacaleToFit = cmd["scaletofit"];
+                string s_scaleToFit = cmd["scaletofit"];
                 // The match is case-insensitive, so "YES" and "No" are accepted. Omitting the
                 // option keeps scaling on.
-                switch (s_sacaleToFit.ToLower())
+                switch (s_scaleToFit.ToLower())
                 {
                     case "yes":
                         scaleToFit = true;
@@ -224,7 +224,7 @@ namespace PdfCmd
                         scaleToFit = false;
                         break;
                     default:
-                        throw new Exception(String.Format("ScaleToFit value is invalid '{0}'. Valid values are yes, no.", s_sacaleToFit));
+                        throw new Exception(String.Format("ScaleToFit value is invalid '{0}'. Valid values are yes, no.", s_scaleToFit));
                 }
             }
 
