@@ -8,7 +8,7 @@ namespace PdfCmd
     {
         [Serializable()]
         public class CommandLineDictionary :
-            System.Collections.Generic.Dictionary<string, string>
+            Dictionary<string, string>
         {
             /// <summary>
             /// Lets the dictionary contents be restored on deserialization.
