@@ -307,7 +307,7 @@ namespace PdfCmd
                     throw new Exception(String.Format("Invalid Timeout parameter was specified '{0}'. The value must be a valid integer.", s_timeout));
             }
 
-            Console.WriteLine(String.Format("Splitting PDF..."));
+            Console.WriteLine("Splitting PDF...");
             
             //Perform split, retrieve page count
             int pageCount = PdfUtil.Split(input, output, firstPage, lastPage, printerName, timeout * 1000);
